@@ -1,0 +1,1 @@
+<%@ Application Inherits="ExchangeNetHost.Global" Language="C#" %>
