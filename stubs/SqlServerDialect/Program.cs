@@ -6,6 +6,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -42,7 +43,7 @@ static class Program
                 await server.ConnectAsync(IPAddress.Loopback, upstreamPort);
                 Stream fromClient = client.GetStream(), toServer = server.GetStream();
                 Task down = toServer.CopyToAsync(fromClient);
-                Task up = Task.Run(async () =>
+                async Task Up()
                 {
                     byte[] header = new byte[4];
                     while (await ReadFull(fromClient, header, 4))
@@ -56,21 +57,15 @@ static class Program
                             string rewritten = Rewrite(sql);
                             if (rewritten != sql)
                             {
-                                byte[] text = Encoding.UTF8.GetBytes(rewritten);
-                                byte command = payload[0];
-                                payload = new byte[text.Length + 1];
-                                payload[0] = command;
-                                text.CopyTo(payload, 1);
-                                header[0] = (byte)payload.Length;
-                                header[1] = (byte)(payload.Length >> 8);
-                                header[2] = (byte)(payload.Length >> 16);
+                                payload = new[] { payload[0] }.Concat(Encoding.UTF8.GetBytes(rewritten)).ToArray();
+                                for (int i = 0; i < 3; i++) header[i] = (byte)(payload.Length >> 8 * i);
                             }
                         }
                         await toServer.WriteAsync(header, 0, 4);
                         await toServer.WriteAsync(payload, 0, payload.Length);
                     }
-                });
-                await Task.WhenAny(up, down);
+                }
+                await Task.WhenAny(Up(), down);
             }
             catch (IOException) { }
             catch (SocketException) { }
@@ -79,7 +74,8 @@ static class Program
 
     static string Rewrite(string sql)
     {
-        sql = MdyDate.Replace(sql, m => "'" + DateTime.ParseExact(m.Groups[1].Value, MdyFormats, CultureInfo.InvariantCulture, DateTimeStyles.None).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "'");
+        sql = MdyDate.Replace(sql, m => DateTime.TryParseExact(m.Groups[1].Value, MdyFormats, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime date)
+            ? "'" + date.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "'" : m.Value);
         sql = ConvertDateTime.Replace(sql, "CAST($1 AS DATETIME)");
         return GetDate.Replace(sql, "NOW()");
     }
