@@ -115,7 +115,7 @@ namespace ExchangeNetHost
             {
                 logger.Error("Failed to execute web method. Error: {0} at {1}", ex.Message, ex.TargetSite);
                 if (ex.InnerException != null)
-                    logger.Error("   Details: {0} at {1}", ex.Message, ex.TargetSite);
+                    logger.Error("   Details: {0} at {1}", ex.InnerException.Message, ex.InnerException.TargetSite);
             }
             return ds;
         }
@@ -136,7 +136,7 @@ namespace ExchangeNetHost
             {
                 logger.Error("Failed to execute web method. Error: {0} at {1}", ex.Message, ex.TargetSite);
                 if (ex.InnerException != null)
-                    logger.Error("   Details: {0} at {1}", ex.Message, ex.TargetSite);
+                    logger.Error("   Details: {0} at {1}", ex.InnerException.Message, ex.InnerException.TargetSite);
             }
             return ds;
         }
@@ -211,7 +211,7 @@ namespace ExchangeNetHost
             {
                 logger.Error("Failed to execute web method. Error: {0} at {1}", ex.Message, ex.TargetSite);
                 if (ex.InnerException != null)
-                    logger.Error("   Details: {0} at {1}", ex.Message, ex.TargetSite);
+                    logger.Error("   Details: {0} at {1}", ex.InnerException.Message, ex.InnerException.TargetSite);
             }
             return false;
 
@@ -274,7 +274,7 @@ namespace ExchangeNetHost
             {
                 logger.Error("Failed to execute web method. Error: {0} at {1}", ex.Message, ex.TargetSite);
                 if (ex.InnerException != null)
-                    logger.Error("   Details: {0} at {1}", ex.Message, ex.TargetSite);
+                    logger.Error("   Details: {0} at {1}", ex.InnerException.Message, ex.InnerException.TargetSite);
             }
             return lTotalQty;
 
@@ -326,7 +326,7 @@ namespace ExchangeNetHost
             {
                 logger.Error("Failed to execute web method. Error: {0} at {1}", ex.Message, ex.TargetSite);
                 if (ex.InnerException != null)
-                    logger.Error("   Details: {0} at {1}", ex.Message, ex.TargetSite);
+                    logger.Error("   Details: {0} at {1}", ex.InnerException.Message, ex.InnerException.TargetSite);
             }
             return lAuthN;
         }
@@ -345,7 +345,7 @@ namespace ExchangeNetHost
             {
                 logger.Error("Failed to execute web method. Error: {0} at {1}", ex.Message, ex.TargetSite);
                 if (ex.InnerException != null)
-                    logger.Error("   Details: {0} at {1}", ex.Message, ex.TargetSite);
+                    logger.Error("   Details: {0} at {1}", ex.InnerException.Message, ex.InnerException.TargetSite);
             }
             return null;
         }
@@ -364,7 +364,7 @@ namespace ExchangeNetHost
             {
                 logger.Error("Failed to execute web method. Error: {0} at {1}", ex.Message, ex.TargetSite);
                 if (ex.InnerException != null)
-                    logger.Error("   Details: {0} at {1}", ex.Message, ex.TargetSite);
+                    logger.Error("   Details: {0} at {1}", ex.InnerException.Message, ex.InnerException.TargetSite);
             }
             return null;
         }
@@ -400,7 +400,7 @@ namespace ExchangeNetHost
             {
                 logger.Error("Failed to execute web method. Error: {0} at {1}", ex.Message, ex.TargetSite);
                 if (ex.InnerException != null)
-                    logger.Error("   Details: {0} at {1}", ex.Message, ex.TargetSite);
+                    logger.Error("   Details: {0} at {1}", ex.InnerException.Message, ex.InnerException.TargetSite);
             }
             return 0;
         }
@@ -419,7 +419,7 @@ namespace ExchangeNetHost
             {
                 logger.Error("Failed to execute web method. Error: {0} at {1}", ex.Message, ex.TargetSite);
                 if (ex.InnerException != null)
-                    logger.Error("   Details: {0} at {1}", ex.Message, ex.TargetSite);
+                    logger.Error("   Details: {0} at {1}", ex.InnerException.Message, ex.InnerException.TargetSite);
             }
             return 0;
         }
@@ -439,7 +439,7 @@ namespace ExchangeNetHost
             {
                 logger.Error("Failed to execute web method. Error: {0} at {1}", ex.Message, ex.TargetSite);
                 if (ex.InnerException != null)
-                    logger.Error("   Details: {0} at {1}", ex.Message, ex.TargetSite);
+                    logger.Error("   Details: {0} at {1}", ex.InnerException.Message, ex.InnerException.TargetSite);
             }
             return 0;
         }
@@ -459,7 +459,7 @@ namespace ExchangeNetHost
             {
                 logger.Error("Failed to execute web method. Error: {0} at {1}", ex.Message, ex.TargetSite);
                 if (ex.InnerException != null)
-                    logger.Error("   Details: {0} at {1}", ex.Message, ex.TargetSite);
+                    logger.Error("   Details: {0} at {1}", ex.InnerException.Message, ex.InnerException.TargetSite);
             }
             return 0;
         }
@@ -479,7 +479,7 @@ namespace ExchangeNetHost
             {
                 logger.Error("Failed to execute web method. Error: {0} at {1}", ex.Message, ex.TargetSite);
                 if (ex.InnerException != null)
-                    logger.Error("   Details: {0} at {1}", ex.Message, ex.TargetSite);
+                    logger.Error("   Details: {0} at {1}", ex.InnerException.Message, ex.InnerException.TargetSite);
             }
             return 0;
         }
@@ -516,7 +516,7 @@ namespace ExchangeNetHost
                 logger.Error("Error occured while executing query [{0}]  to rertreve data . Error: {1}. Stack Trace: {2}", query, exc.Message, exc.StackTrace);
 
                 if (exc.InnerException != null)
-                    logger.Error("   Details: {0} at {1}", exc.Message, exc.TargetSite);
+                    logger.Error("   Details: {0} at {1}", exc.InnerException.Message, exc.InnerException.TargetSite);
             }
             return ds;
         }
@@ -557,7 +557,7 @@ namespace ExchangeNetHost
             {
                 logger.Error("Error occured while executing query[{0}]. Error: {1}. Stack Trace {2}", query, exc.Message, exc.StackTrace);
                 if (exc.InnerException != null)
-                    logger.Error("   Details: {0} at {1}", exc.Message, exc.TargetSite);
+                    logger.Error("   Details: {0} at {1}", exc.InnerException.Message, exc.InnerException.TargetSite);
             }
             return ret;
         }
