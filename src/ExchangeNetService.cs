@@ -327,6 +327,7 @@ namespace ExchangeNetHost
                 logger.Error("Failed to execute web method. Error: {0} at {1}", ex.Message, ex.TargetSite);
                 if (ex.InnerException != null)
                     logger.Error("   Details: {0} at {1}", ex.InnerException.Message, ex.InnerException.TargetSite);
+                lAuthN = string.Empty;
             }
             return lAuthN;
         }
@@ -558,6 +559,7 @@ namespace ExchangeNetHost
                 logger.Error("Error occured while executing query[{0}]. Error: {1}. Stack Trace {2}", query, exc.Message, exc.StackTrace);
                 if (exc.InnerException != null)
                     logger.Error("   Details: {0} at {1}", exc.InnerException.Message, exc.InnerException.TargetSite);
+                throw;
             }
             return ret;
         }

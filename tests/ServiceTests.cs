@@ -85,11 +85,16 @@ public class ServiceTests
     }
 
     [Fact]
-    public void SendStoreShipmentRefusesRowLackingAColumn()
+    public void SendStoreShipmentRefusesRowItCannotStore()
     {
         string xml = "<NewDataSet><Table><LineN>8</LineN><TransferTo>W</TransferTo></Table></NewDataSet>";
         Assert.Equal("false", Call("SendStoreShipment", ("xmlstr", xml)).Value);
         Assert.Empty(Select("storeshipments", "WHERE LineN = '8'"));
+        // TransferTo longer than its column: the insert fails
+        xml = "<NewDataSet><Table><LineN>9</LineN><TransferTo>" + new string('W', 21) + "</TransferTo><DestEmpN>E5</DestEmpN><DestStoreN>3</DestStoreN>"
+            + "<Notes>n</Notes><Restock>Y</Restock><SpoNo>S1</SpoNo><Reason>Damaged</Reason></Table></NewDataSet>";
+        Assert.Equal("false", Call("SendStoreShipment", ("xmlstr", xml)).Value);
+        Assert.Empty(Select("storeshipments", "WHERE LineN = '9'"));
     }
 
     [Fact]
@@ -99,6 +104,9 @@ public class ServiceTests
         XElement row = Assert.Single(Select("VoucherAuth", $"WHERE AuthorizationN = '{auth}'"));
         Assert.Equal(new[] { "V9", "4", "12.50" }, new[] { "VoucherN", "StoreN", "Amount" }.Select(c => (string)row.Element(c)));
         AssertNow((string)row.Element("AuthDateTime"));
+        // a voucher number longer than its column is not recorded, so no number is given
+        Assert.Equal("", Call("VoucherAuth", ("lVoucherN", new string('V', 21)), ("lStoreN", "5"), ("lAmount", "1")).Value);
+        Assert.Empty(Select("VoucherAuth", "WHERE StoreN = '5'"));
     }
 
     [Fact]
