@@ -146,7 +146,7 @@ namespace ExchangeNetHost
             string strsql;
             strsql = "select storen, qty, price, lastdatesold, lastcond, budget from pricepoint where upcnmain = ? AND (Location IS NULL OR Location = 'F')  order by storen, price";
 
-            DataSet ds = new DataSet();
+            DataSet ds;
             ds = AddTable(strsql, null, "results", lUPCN);
             return ds;
 
@@ -157,7 +157,7 @@ namespace ExchangeNetHost
             string strsql;
             strsql = "select StoreN, SUM(QtyNew) AS QtyN, SUM(QtyUsed) AS QtyU, SUM(MinPrice) AS Price, SUM(MaxPrice) AS xPrice  FROM ( select Store AS StoreN, '0' AS QtyNew, '0' AS QtyUsed, 0 AS MinPrice, 0 AS MaxPrice FROM Regions where CorpOwned = 1 UNION ALL select StoreN, '0' AS QtyNew, Qty AS QtyUsed, MinPrice, MaxPrice FROM UsedStoreInventory WHERE UpcNMain IN ( SELECT UPCN AS UpcNMain From items WHERE UpcnMain =  ?) Union All select StoreN, QtyOnHandNew AS QtyNew, '0' AS QtyUsed, 0 AS MinPrice, 0 AS MaxPrice FROM inv WHERE UPCN = ?) AS derived WHERE StoreN IN (SELECT Store AS StoreN FROM Regions where CorpOwned = 1) GROUP BY StoreN";
 
-            DataSet ds = new DataSet();
+            DataSet ds;
             ds = AddTable(strsql, null, "results", lUPCN, lUPCN);
             return ds;
 
@@ -178,7 +178,6 @@ namespace ExchangeNetHost
             ds.ReadXml(reader);
             try
             {
-                int k = ds.Tables.Count;
                 string lLineN;
                 string lTransferTo;
                 string lDestEmpN;
@@ -262,10 +261,10 @@ namespace ExchangeNetHost
         + "	)AS Derived WHERE Store = ?;";
 
                 //CartonQty, PullQty, OrderQty, SalesQty
-                DataSet dsg = new DataSet();
-                dsg = AddTable(lSql, null, "Table1", lUPCN, lUPCN, lUPCN, lUPCN, lUPCN, lStoreN);
+                DataSet ds;
+                ds = AddTable(lSql, null, "Table1", lUPCN, lUPCN, lUPCN, lUPCN, lUPCN, lStoreN);
 
-                foreach (DataRow dr in dsg.Tables[0].Rows)
+                foreach (DataRow dr in ds.Tables[0].Rows)
                 {
                     lTotalQty = Convert.ToInt32(dr["CartonQty"].ToString()) + Convert.ToInt32(dr["PullQty"].ToString()) + Convert.ToInt32(dr["OrderQty"].ToString()) + Convert.ToInt32(dr["SalesQty"].ToString());
                 }
@@ -532,7 +531,7 @@ namespace ExchangeNetHost
                     using (OdbcConnection dbConn = new OdbcConnection(odbcConnectionString))
                     {
                         dbConn.Open();
-                        using (OdbcCommand dbCom = new OdbcCommand(query.ToString(), dbConn))
+                        using (OdbcCommand dbCom = new OdbcCommand(query, dbConn))
                         {
                             AddParameters(dbCom, values);
                             ret = dbCom.ExecuteNonQuery();
