@@ -283,13 +283,13 @@ namespace ExchangeNetHost
         {
             DateTime lDateTime = System.DateTime.Now;
 
-            DateTime myDateTime = new DateTime(1976, 6, 20, 16, 18, 00, 0);
+            DateTime lBaseDateTime = new DateTime(1976, 6, 20, 16, 18, 00, 0);
             string lAuthN = string.Empty;
             try
             {
                 //Authorization_N Digits 1-10 are Date and Time
 
-                System.TimeSpan diffDateTime = lDateTime.Subtract(myDateTime);
+                System.TimeSpan diffDateTime = lDateTime.Subtract(lBaseDateTime);
                 long lTime = diffDateTime.Seconds + (diffDateTime.Minutes + ((diffDateTime.Hours + (diffDateTime.Days * 24)) * 60)) * 60;
                 string lDateTimeStr = "0000000000" + lTime.ToString();
                 lDateTimeStr = lDateTimeStr.Substring(lDateTimeStr.Length - 10, 10);
@@ -495,18 +495,18 @@ namespace ExchangeNetHost
 
                 if (isODBCMode)
                 {
-                    using (OdbcDataAdapter myCommand = new OdbcDataAdapter(query, odbcConnectionString))
+                    using (OdbcDataAdapter adapter = new OdbcDataAdapter(query, odbcConnectionString))
                     {
-                        AddParameters(myCommand.SelectCommand, values);
-                        myCommand.Fill(ds, tableName);
+                        AddParameters(adapter.SelectCommand, values);
+                        adapter.Fill(ds, tableName);
                     }
                 }
                 else
                 {
-                    using (SqlDataAdapter myCommand = new SqlDataAdapter(ToNamedParameters(query, values), this.sqlServerConnectionString))
+                    using (SqlDataAdapter adapter = new SqlDataAdapter(ToNamedParameters(query, values), this.sqlServerConnectionString))
                     {
-                        AddParameters(myCommand.SelectCommand, values);
-                        myCommand.Fill(ds, tableName);
+                        AddParameters(adapter.SelectCommand, values);
+                        adapter.Fill(ds, tableName);
                     }
                 }
                 logger.Debug("Completed request to add table {0} using query {1}", tableName, query);
